@@ -32,7 +32,7 @@ namespace KactusDiscovery
     {
         private readonly OperationDescription operacion;
 
-        public SerializadorTiposConocidos(OperationDescription operacion) : base(operacion)
+        private SerializadorTiposConocidos(OperationDescription operacion) : base(operacion)
         {
             this.operacion = operacion;
         }
