@@ -41,7 +41,7 @@ namespace AppServer
             return arreglo != null ? "{" + string.Join(", ", arreglo.Select(Texto)) + "}" : valor == null ? "null" : valor.ToString();
         }
 
-        private static string Tabla(string proveedor)
+        private static string Identificador(string proveedor)
         {
             return "\"" + proveedor.Replace("\"", "\"\"") + "\"";
         }
@@ -75,7 +75,7 @@ namespace AppServer
 
         private static object[] Columnas(string proveedor)
         {
-            return Consultar("PRAGMA table_info(" + Tabla(proveedor) + ")", null).Select(f => ((object[])f)[1]).ToArray();
+            return Consultar("PRAGMA table_info(" + Identificador(proveedor) + ")", null).Select(f => ((object[])f)[1]).ToArray();
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -87,7 +87,7 @@ namespace AppServer
                 try
                 {
                     string marcas = string.Join(", ", fila.Select((v, i) => "@p" + i));
-                    Consultar("INSERT INTO " + Tabla(ProviderName) + " VALUES (" + marcas + ")", fila);
+                    Consultar("INSERT INTO " + Identificador(ProviderName) + " VALUES (" + marcas + ")", fila);
                 }
                 catch (SqliteException)
                 {
@@ -101,7 +101,7 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Llamada("AS_GetRecords", ProviderName, Count, Options, CommandText, Params);
-            string sql = CommandText == "" ? "SELECT * FROM " + Tabla(ProviderName) : CommandText;
+            string sql = CommandText == "" ? "SELECT * FROM " + Identificador(ProviderName) : CommandText;
             object[] filas = Consultar(sql, Params);
             if (Count != -1)
             {
@@ -114,7 +114,7 @@ namespace AppServer
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
             Llamada("AS_DataRequest", ProviderName, Data);
-            return ((object[])Consultar("SELECT COUNT(*) FROM " + Tabla(ProviderName), null)[0])[0];
+            return ((object[])Consultar("SELECT COUNT(*) FROM " + Identificador(ProviderName), null)[0])[0];
         }
 
         public object AS_GetProviderNames()
@@ -133,8 +133,8 @@ namespace AppServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             Llamada("AS_RowRequest", ProviderName, Row, RequestType);
-            string columna = Tabla((string)Columnas(ProviderName)[0]);
-            return Consultar("SELECT * FROM " + Tabla(ProviderName) + " WHERE " + columna + " = @p0", new[] { ((object[])Row)[0] });
+            string columna = Identificador((string)Columnas(ProviderName)[0]);
+            return Consultar("SELECT * FROM " + Identificador(ProviderName) + " WHERE " + columna + " = @p0", new[] { ((object[])Row)[0] });
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
