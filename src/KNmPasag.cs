@@ -550,13 +550,14 @@ namespace KNmPasagBD
 
         /// <summary>
         /// Arguments are stored first so that reconnects reuse them. Each call replaces com with a
-        /// new channel, and the previous channel is not closed here.
+        /// new channel, and the previous channel is released as Dispose does.
         /// </summary>
         public void Set_Appserver(string valueA,string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
             var client = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerContract>(valueA,valueB);
+            Dispose();
             com = client.Channel;
         }
 
