@@ -11,7 +11,7 @@ namespace KNmPasagBD
     [Guid("11881F1E-B9D2-4169-B6B1-11F077C34EBA")]
     public interface IKNmPasag
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         /// <summary>
         /// A return value of 1 means login failure, with the reason in p_txtError.

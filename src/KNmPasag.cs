@@ -31,8 +31,8 @@ namespace KNmPasagBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors,
             out int ErrorCount, ref object OwnerData)
@@ -540,7 +540,7 @@ namespace KNmPasagBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -552,11 +552,11 @@ namespace KNmPasagBD
         /// Arguments are stored first so that reconnects reuse them. Each call replaces com with a
         /// new channel, and the previous channel is released as Dispose does.
         /// </summary>
-        public void Set_Appserver(string valueA,string valueB)
+        public void Set_Appserver(string servidor,string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            var client = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerContract>(valueA,valueB);
+            g_servidor = servidor;
+            g_puerto = puerto;
+            var client = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerContract>(servidor,puerto);
             Dispose();
             com = client.Channel;
         }

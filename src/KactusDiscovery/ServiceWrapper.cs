@@ -7,17 +7,16 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a channel of contract T to the application server at net.tcp://valueA:valueB/KNmPasagWCF
-    /// (valueA the host, valueB the port).
+    /// Opens a channel of contract T to the application server at net.tcp://servidor:puerto/KNmPasagWCF.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             var fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmPasagWCF"));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/KNmPasagWCF"));
             SerializadorTiposConocidos.Aplicar(fabrica.Endpoint.Contract);
             Channel = fabrica.CreateChannel();
         }
