@@ -292,7 +292,7 @@ namespace KNmPasagBD
                 object[] data_in = (object[])p_data_in;
                 object[] data_out;
                 int result = com.ProgramLogin(data_in, out data_out, out p_txtError);
-                p_data_out = (object)data_out;
+                p_data_out = data_out;
                 return result;
             }
             catch (FaultException e)
@@ -338,7 +338,7 @@ namespace KNmPasagBD
             {
                 object[] RDataOut;
                 int result = com.Generic(xEnvIN, out RDataOut);
-                pDataOUT = (object)RDataOut;
+                pDataOUT = RDataOut;
                 return result;
             }
             catch (FaultException e)
@@ -419,7 +419,7 @@ namespace KNmPasagBD
                 object[] pDataOUT2;
                 com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua,
                     pStCodUsua, out pDataOUT2);
-                pDataOUT = (object)pDataOUT2;
+                pDataOUT = pDataOUT2;
             }
             catch (FaultException b)
             {
@@ -500,7 +500,7 @@ namespace KNmPasagBD
                 object[] pDataIN2 = (object[])pDataIN;
                 object[] SDataOUT;
                 int result = com.EjecutarSQL(pDataIN2, out SDataOUT, out pStError);
-                pDataOUT = (object)SDataOUT;
+                pDataOUT = SDataOUT;
                 return result;
             }
             catch (FaultException b)
@@ -513,7 +513,7 @@ namespace KNmPasagBD
                 object[] pDataIN2 = (object[])pDataIN;
                 object[] sDataOut;
                 int result = com.EjecutarSQL(pDataIN2, out sDataOut, out pStError);
-                pDataOUT = (object)sDataOut;
+                pDataOUT = sDataOut;
                 return result;
             }
             catch (TimeoutException)
@@ -522,7 +522,7 @@ namespace KNmPasagBD
                 object[] pDataIN2 = (object[])pDataIN;
                 object[] sDataOut;
                 int result = com.EjecutarSQL(pDataIN2, out sDataOut, out pStError);
-                pDataOUT = (object)sDataOut;
+                pDataOUT = sDataOut;
                 return result;
             }
             catch (Exception b)
