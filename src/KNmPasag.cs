@@ -289,9 +289,8 @@ namespace KNmPasagBD
                 // The input is stored before the call so that a later reconnect repeats the same
                 // login. The cast must yield object[].
                 g_data_in = p_data_in;
-                object[] data_in = (object[])p_data_in;
                 object[] data_out;
-                int result = com.ProgramLogin(data_in, out data_out, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 p_data_out = data_out;
                 return result;
             }
@@ -415,9 +414,8 @@ namespace KNmPasagBD
         {
             try
             {
-                object[] pArrPrograma2 = (object[])pArrPrograma;
                 object[] pDataOUT2;
-                com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua,
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua,
                     pStCodUsua, out pDataOUT2);
                 pDataOUT = pDataOUT2;
             }
@@ -445,9 +443,7 @@ namespace KNmPasagBD
         {
             try
             {
-                object[] pDataIN2 = (object[])pDataIN;
-                int info = com.GenerarRMT(pDataIN2);
-                return info;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException b)
             {
@@ -472,8 +468,7 @@ namespace KNmPasagBD
 
             try
             {
-                object[] pDataIN2 = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN2);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException b)
             {
@@ -497,9 +492,8 @@ namespace KNmPasagBD
         {
             try
             {
-                object[] pDataIN2 = (object[])pDataIN;
                 object[] SDataOUT;
-                int result = com.EjecutarSQL(pDataIN2, out SDataOUT, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out SDataOUT, out pStError);
                 pDataOUT = SDataOUT;
                 return result;
             }
@@ -510,18 +504,16 @@ namespace KNmPasagBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pDataIN2 = (object[])pDataIN;
                 object[] sDataOut;
-                int result = com.EjecutarSQL(pDataIN2, out sDataOut, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out sDataOut, out pStError);
                 pDataOUT = sDataOut;
                 return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pDataIN2 = (object[])pDataIN;
                 object[] sDataOut;
-                int result = com.EjecutarSQL(pDataIN2, out sDataOut, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out sDataOut, out pStError);
                 pDataOUT = sDataOut;
                 return result;
             }
